@@ -13,8 +13,8 @@ public class QnAMaker : IVirtualAgent
     public QnAMaker() {}
 
     private static string pluginPath = Path.GetDirectoryName(typeof(QnAMaker).Assembly.Location);
-    private static string logFileLocation = pluginPath + @"\Logs\QnA_Virtual_Agent_Log.txt";
-    private static string settingsLocation = pluginPath + @"\QnA.json";
+    private static string logFileLocation = Path.Combine(pluginPath, "Logs", "QnA_Virtual_Agent_Log.txt");
+    private static string settingsLocation = Path.Combine(pluginPath, "QnA.json");
 
     private readonly List<SessionData> _openSessions = new List<SessionData>();
     private Dictionary<string, QueueSettings> SETTINGS = new Dictionary<string, QueueSettings>();
@@ -117,9 +117,9 @@ public class QnAMaker : IVirtualAgent
     }
     static private void LogMessage(string preLoadedLoggingFile, string message)
     {
-        if (!Directory.Exists(pluginPath + @"\Logs"))
+        if (!Directory.Exists(Path.Combine(pluginPath, "Logs")))
         {
-            Directory.CreateDirectory(pluginPath + @"\Logs");
+            Directory.CreateDirectory(Path.Combine(pluginPath, "Logs"));
         }
 
         if (!File.Exists(preLoadedLoggingFile))
