@@ -21,6 +21,8 @@ public class QnAMaker : IVirtualAgent
 
     private IPluginManager _pluginManager;
 
+    private FileSystemWatcher _watcher;
+
     private VirtualAgentState va_state;
 
     private static string VAName = "QnA Maker Virtual Agent";
@@ -35,6 +37,7 @@ public class QnAMaker : IVirtualAgent
             va_state = VirtualAgentState.Unknown;
             var props = new VirtualAgentProps(VAName, VAVersion, VirtualAgentType.Eyecatcher, VADescription, "Example Software Co.");
             var chimeVersionCompatible = QueryChimeBuild(logFileLocation);
+            CreateFileWatcher(pluginPath);
             if (LoadQnAResources())
             {
                 LogMessage(logFileLocation, "LoadQnAResources returned true, so virtual agent can start");
@@ -85,6 +88,7 @@ public class QnAMaker : IVirtualAgent
                 NotifyFilter = NotifyFilters.LastAccess | NotifyFilters.LastWrite | NotifyFilters.FileName | NotifyFilters.DirectoryName,
                 Filter = "*.json"
             };
+            _watcher = watcher;
 
             watcher.Changed += OnChanged;
             watcher.Created += OnChanged;
@@ -105,7 +109,7 @@ public class QnAMaker : IVirtualAgent
     }
     private void OnRenamed(object source, RenamedEventArgs e)
     {
-        settingsLocation = e.Name;
+        settingsLocation = e.FullPath;
     }
     public bool QueryChimeBuild(string preLoadedLoggingFile)
     {

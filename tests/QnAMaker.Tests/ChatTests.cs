@@ -169,4 +169,17 @@ public class ChatTests
 
         Assert.False(agent.ReceiveMessage(1, "seeker@example.com", "!!info"));
     }
+
+    [Fact]
+    public void EditedSettingsReachTheNextSeeker()
+    {
+        WriteSettings("edited welcome");
+
+        int sessionId = 0;
+        while (!(Offer(++sessionId) && agent.SeekerConnected(sessionId) && chime.Sent(sessionId)[0] == "edited welcome"))
+        {
+            Assert.True(sessionId < 100, "the edited settings were not loaded within 10 s");
+            Thread.Sleep(100);
+        }
+    }
 }
