@@ -72,14 +72,18 @@ public class QnAMakerService
         int top = body.TryGetProperty("top", out var topValue) ? topValue.GetInt32() : 1;
         var entries = JsonDocument.Parse(File.ReadAllText(kbFile)).RootElement.EnumerateArray().ToList();
         var answers = entries
-            .Select((entry, i) => new
+            .Select((entry, i) =>
             {
-                questions = entry.GetProperty("questions").EnumerateArray().Select(q => q.GetString()).ToArray(),
-                answer = entry.GetProperty("answer").GetString(),
-                score = entry.GetProperty("questions").EnumerateArray().Max(q => Score(asked, Words(q.GetString()))),
-                id = i + 1,
-                source = entry.GetProperty("source").GetString(),
-                metadata = new string[0]
+                string[] questions = entry.GetProperty("questions").EnumerateArray().Select(q => q.GetString()).ToArray();
+                return new
+                {
+                    questions,
+                    answer = entry.GetProperty("answer").GetString(),
+                    score = questions.Max(q => Score(asked, Words(q))),
+                    id = i + 1,
+                    source = entry.GetProperty("source").GetString(),
+                    metadata = new string[0]
+                };
             })
             .Where(a => a.score > 0)
             .OrderByDescending(a => a.score)

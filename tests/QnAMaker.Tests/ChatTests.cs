@@ -53,14 +53,14 @@ public class ChatTests
         File.WriteAllText(SettingsPath, JsonConvert.SerializeObject(settings));
     }
 
-    bool Offer(int sessionId, int queueId = 3)
+    bool Offer(int sessionId, int queueId = 3, string question = "printer")
     {
-        return agent.IncomingSeekerOffer(sessionId, "Queue", queueId, "seeker@example.com", "printer", null);
+        return agent.IncomingSeekerOffer(sessionId, "Queue", queueId, "seeker@example.com", question, null);
     }
 
     void Connect(int sessionId, string question)
     {
-        Assert.True(agent.IncomingSeekerOffer(sessionId, "Queue", 3, "seeker@example.com", question, null));
+        Assert.True(Offer(sessionId, 3, question));
         Assert.True(agent.SeekerConnected(sessionId));
     }
 
