@@ -70,7 +70,7 @@ public class ChatTests
     }
 
     [Fact]
-    public void OfferTakesTheQueuesOwnSettingsElseDefaultAndIsDeclinedWhenNoneAreLoaded()
+    public void OfferTakesTheQueuesOwnSettingsElseDefaultAndIsDeclinedWithoutSettings()
     {
         Assert.True(Offer(1, 7));
         Assert.True(Offer(2, 3));
@@ -79,8 +79,9 @@ public class ChatTests
         Assert.Equal("billing welcome", chime.Sent(1)[0]);
         Assert.Equal("welcome", chime.Sent(2)[0]);
 
+        Assert.False(new QnAMaker().IncomingSeekerOffer(3, "Queue", 3, "seeker@example.com", "printer", null));
         agent.UnLoad();
-        Assert.False(Offer(3));
+        Assert.False(agent.ReceiveMessage(1, "seeker@example.com", "!!info"));
     }
 
     [Fact]
