@@ -11,7 +11,6 @@ using Xunit;
 public class ChatTests
 {
     static readonly string NL = Environment.NewLine;
-    static readonly string SettingsPath = Path.Combine(Path.GetDirectoryName(typeof(QnAMaker).Assembly.Location), "QnA.json");
     static readonly int Port = StartService();
     const string PrinterAnswer = "Open Settings, Printers, choose Add a printer and pick the one on your floor.";
     const string ChangePasswordAnswer = "Press Ctrl+Alt+Del, choose Change a password and type the old and the new one.";
@@ -50,7 +49,7 @@ public class ChatTests
     static void WriteSettings(string welcome)
     {
         var settings = new Dictionary<string, QnAMaker.QueueSettings> { ["Default"] = Settings(0, welcome), ["Billing"] = Settings(7, "billing welcome") };
-        File.WriteAllText(SettingsPath, JsonConvert.SerializeObject(settings));
+        File.WriteAllText(LoadTests.SettingsPath, JsonConvert.SerializeObject(settings));
     }
 
     bool Offer(int sessionId, int queueId = 3, string question = "printer")

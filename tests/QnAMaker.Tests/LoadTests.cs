@@ -5,7 +5,7 @@ using Xunit;
 
 public class LoadTests
 {
-    static readonly string SettingsPath = Path.Combine(Path.GetDirectoryName(typeof(QnAMaker).Assembly.Location), "QnA.json");
+    internal static readonly string SettingsPath = Path.Combine(Path.GetDirectoryName(typeof(QnAMaker).Assembly.Location), "QnA.json");
 
     [Fact]
     public void LoadReadsTheSettingsBesideTheDll()
