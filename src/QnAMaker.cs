@@ -23,6 +23,8 @@ public class QnAMaker : IVirtualAgent
 
     private FileSystemWatcher _watcher;
 
+    private static readonly object _logLock = new object();
+
     private VirtualAgentState va_state;
 
     private static string VAName = "QnA Maker Virtual Agent";
@@ -85,7 +87,7 @@ public class QnAMaker : IVirtualAgent
             FileSystemWatcher watcher = new FileSystemWatcher
             {
                 Path = path,
-                NotifyFilter = NotifyFilters.LastAccess | NotifyFilters.LastWrite | NotifyFilters.FileName | NotifyFilters.DirectoryName,
+                NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.FileName | NotifyFilters.DirectoryName,
                 Filter = "*.json"
             };
             _watcher = watcher;
@@ -110,6 +112,7 @@ public class QnAMaker : IVirtualAgent
     private void OnRenamed(object source, RenamedEventArgs e)
     {
         settingsLocation = e.FullPath;
+        LoadQnAResources();
     }
     public bool QueryChimeBuild(string preLoadedLoggingFile)
     {
@@ -121,21 +124,24 @@ public class QnAMaker : IVirtualAgent
     }
     static private void LogMessage(string preLoadedLoggingFile, string message)
     {
-        if (!Directory.Exists(Path.Combine(pluginPath, "Logs")))
+        lock (_logLock)
         {
-            Directory.CreateDirectory(Path.Combine(pluginPath, "Logs"));
-        }
+            if (!Directory.Exists(Path.Combine(pluginPath, "Logs")))
+            {
+                Directory.CreateDirectory(Path.Combine(pluginPath, "Logs"));
+            }
 
-        if (!File.Exists(preLoadedLoggingFile))
-        {
-            File.Create(preLoadedLoggingFile).Dispose();
-        }
+            if (!File.Exists(preLoadedLoggingFile))
+            {
+                File.Create(preLoadedLoggingFile).Dispose();
+            }
 
-        using (StreamWriter logFile = File.AppendText(preLoadedLoggingFile))
-        {
-            StringBuilder content = new StringBuilder(DateTime.Now + " - " + message + Environment.NewLine);
-            logFile.WriteLine(content.ToString());
-            logFile.Close();
+            using (StreamWriter logFile = File.AppendText(preLoadedLoggingFile))
+            {
+                StringBuilder content = new StringBuilder(DateTime.Now + " - " + message + Environment.NewLine);
+                logFile.WriteLine(content.ToString());
+                logFile.Close();
+            }
         }
     }
     public bool UnLoad()
@@ -317,7 +323,6 @@ public class QnAMaker : IVirtualAgent
         catch (Exception ex)
         {
             LogMessage(logFileLocation, ("Session: " + seekerSessionData.SessionId + " - Error occured QuestionResults " + ex.Message));
-            throw;
         }
     }
 
@@ -343,6 +348,7 @@ public class QnAMaker : IVirtualAgent
                     {
                         var response = await client.SendAsync(request);
                         LogMessage(logFileLocation, ("Session: " + seekerSessionData.SessionId + " - Received response from api" + response.Content.ToString()));
+                        response.EnsureSuccessStatusCode();
                         return await response.Content.ReadAsStringAsync();
                     }
                     catch (Exception ex)

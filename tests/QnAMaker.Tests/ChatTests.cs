@@ -48,7 +48,8 @@ public class ChatTests
 
     static void WriteSettings(string welcome)
     {
-        var settings = new Dictionary<string, QnAMaker.QueueSettings> { ["Default"] = Settings(0, welcome), ["Billing"] = Settings(7, "billing welcome") };
+        var settings = new Dictionary<string, QnAMaker.QueueSettings> { ["Default"] = Settings(0, welcome), ["Billing"] = Settings(7, "billing welcome"), ["Old key"] = Settings(9, welcome) };
+        settings["Old key"].Endpoint_key = "old-key";
         File.WriteAllText(LoadTests.SettingsPath, JsonConvert.SerializeObject(settings));
     }
 
@@ -57,9 +58,9 @@ public class ChatTests
         return agent.IncomingSeekerOffer(sessionId, "Queue", queueId, "seeker@example.com", question, null);
     }
 
-    void Connect(int sessionId, string question)
+    void Connect(int sessionId, string question, int queueId = 3)
     {
-        Assert.True(Offer(sessionId, 3, question));
+        Assert.True(Offer(sessionId, queueId, question));
         Assert.True(agent.SeekerConnected(sessionId));
     }
 
@@ -81,6 +82,8 @@ public class ChatTests
         Assert.False(new QnAMaker().IncomingSeekerOffer(3, "Queue", 3, "seeker@example.com", "printer", null));
         agent.UnLoad();
         Assert.False(agent.ReceiveMessage(1, "seeker@example.com", "!!info"));
+        Thread.Sleep(200);
+        Assert.False(Offer(3));
     }
 
     [Fact]
@@ -94,6 +97,10 @@ public class ChatTests
             + "2: How do I change my password?" + NL + "3: How do I connect to the VPN?" + NL + "pick a number" }, chime.WaitFor(1, 2));
         Assert.Equal(new[] { "welcome", PrinterAnswer, "solved?" }, chime.WaitFor(2, 3));
         Assert.Equal(new[] { "welcome", "no match" }, chime.WaitFor(3, 2));
+
+        Connect(4, "printer", 9);
+        Assert.Contains("401", chime.WaitFor(0, 1).Single());
+        Assert.Equal(new[] { "welcome" }, chime.Sent(4));
     }
 
     [Fact]
@@ -174,12 +181,22 @@ public class ChatTests
     public void EditedSettingsReachTheNextSeeker()
     {
         WriteSettings("edited welcome");
+        int sessionId = WaitForWelcome("edited welcome", 0);
 
-        int sessionId = 0;
-        while (!(Offer(++sessionId) && agent.SeekerConnected(sessionId) && chime.Sent(sessionId)[0] == "edited welcome"))
+        // an editor that saves a new file and renames it over QnA.json
+        File.WriteAllText(LoadTests.SettingsPath + ".new", File.ReadAllText(LoadTests.SettingsPath).Replace("edited welcome", "saved welcome"));
+        File.Move(LoadTests.SettingsPath + ".new", LoadTests.SettingsPath, true);
+        WaitForWelcome("saved welcome", sessionId);
+    }
+
+    int WaitForWelcome(string welcome, int sessionId)
+    {
+        int first = sessionId;
+        while (!(Offer(++sessionId) && agent.SeekerConnected(sessionId) && chime.Sent(sessionId)[0] == welcome))
         {
-            Assert.True(sessionId < 100, "the edited settings were not loaded within 10 s");
+            Assert.True(sessionId < first + 100, "the edited settings were not loaded within 10 s");
             Thread.Sleep(100);
         }
+        return sessionId;
     }
 }

@@ -4,7 +4,8 @@ using System.Linq;
 using System.Threading;
 using Xunit;
 
-// Records what the plug-in sends to Chime; replies to a seeker's question arrive later, from the thread pool.
+// Records what the plug-in sends to Chime, and errors it logs there as session 0's; replies to a seeker's
+// question arrive later, from the thread pool.
 public class Recorder : IPluginManager
 {
     readonly List<Tuple<int, string>> messages = new List<Tuple<int, string>>();
@@ -20,7 +21,10 @@ public class Recorder : IPluginManager
         lock (messages) Disconnects.Add(Tuple.Create(sessionId, skipQueue));
     }
 
-    public void LogMessageInChime(LoggingLevel level, string message) { }
+    public void LogMessageInChime(LoggingLevel level, string message)
+    {
+        if (level == LoggingLevel.Error) SendIMToSeeker(0, message);
+    }
 
     public List<string> Sent(int sessionId)
     {
