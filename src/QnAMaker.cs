@@ -256,7 +256,7 @@ public class QnAMaker : IVirtualAgent
             else if (Int32.TryParse(msg, out num) && num != 0)
             {
                 LogMessage(logFileLocation, ("Session: " + sessionId + " - User picked an option from the list"));
-                WriteOutAnswers(Int32.Parse(msg), seekerSessionData);
+                WriteOutAnswers(num, seekerSessionData);
             }
             else if (msg == "n" || msg == "0")
             {
@@ -360,7 +360,7 @@ public class QnAMaker : IVirtualAgent
                 }
             }
         }
-        catch (System.Exception ex)
+        catch (Exception ex)
         {
             LogMessage(logFileLocation, ("Session: " + seekerSessionData.SessionId + " - Error occured in Post " + ex.Message));
             throw;
@@ -471,7 +471,7 @@ public class QnAMaker : IVirtualAgent
         public string CurrentQuestion { get; set; }
         public SessionData(int queueID, int sessionId, string question, QueueSettings queueSetting, bool queueFound)
         {
-            if (queueFound == true)
+            if (queueFound)
             {
                 Resp = new Response();
                 ResponseList = new Dictionary<string, Response[]>();
