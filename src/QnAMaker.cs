@@ -138,9 +138,7 @@ public class QnAMaker : IVirtualAgent
 
             using (StreamWriter logFile = File.AppendText(preLoadedLoggingFile))
             {
-                StringBuilder content = new StringBuilder(DateTime.Now + " - " + message + Environment.NewLine);
-                logFile.WriteLine(content.ToString());
-                logFile.Close();
+                logFile.WriteLine(DateTime.Now + " - " + message + Environment.NewLine);
             }
         }
     }
